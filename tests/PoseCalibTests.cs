@@ -1,0 +1,47 @@
+using System.Linq;
+using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using DRAVEVIO.Robotics.Tps.Calibration;
+using Xunit;
+using pm = DRAVEVIO.Robotics.Controllers.Arithmetics.PoseMath;
+
+public class PoseCalibTests : Pendant
+{
+	static readonly Pose Displacement = new Pose(new Pos(100, 50, -20), Turn(0, 0, 1, 90));
+	static readonly Pos[] Points = { new Pos(900, 0, 300), new Pos(1000, 200, 300), new Pos(800, 100, 450) };
+
+	TpsCtrlPoseCalib Teach3(string data)
+	{
+		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
+		dialog.Init(Data(data, "pose"));
+		Show(dialog);
+		for (int i = 0; i < 3; i++)
+		{
+			MoveTcp(Points[i], Turn(1, 0, 0, 180));
+			Teach(dialog, i);
+			MoveTcp(pm.Compose(Displacement, new Pose(Points[i], new Orient())).Trans, Turn(1, 1, 0, 150));
+			Teach(dialog, 3 + i);
+		}
+		return dialog;
+	}
+
+	[Fact]
+	public void ThreePointsGiveTheDisplacementAndOkWritesIt()
+	{
+		TpsCtrlPoseCalib dialog = Teach3("pDisplace");
+		Press(dialog, "OK");
+		TpsCtrlCalculationResult result = Open<TpsCtrlCalculationResult>();
+		Assert.Equal("Pose", List(result).Items[0].SubItems[1].Text);
+		AssertNear(0, Result(result, "Max error"));
+		AssertNear(100, Result(result, "X:"));
+		AssertNear(50, Result(result, "Y:"));
+		AssertNear(-20, Result(result, "Z:"));
+		AssertNear(Displacement.Rot.Q1, Result(result, "Quaternion 1"));
+		AssertNear(Displacement.Rot.Q4, Result(result, "Quaternion 4"));
+		Press(result, "OK");
+		Pose written = Pose.Parse(Value("pDisplace"));
+		AssertNear(100, written.Trans.X);
+		AssertNear(Displacement.Rot.Q4, written.Rot.Q4);
+		Assert.True(dialog.Enabled);
+		Assert.All(Column(dialog, 1), status => Assert.Equal("Not modified", status));
+	}
+}
