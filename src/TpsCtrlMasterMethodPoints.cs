@@ -84,6 +84,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 			AddMenuItem(menu, "Save", OnSave_Click);
 			AddMenuItem(menu, "Load", OnLoad_Click);
 			Controls.AddRange(new Control[] { _lvItems, InfoPanel, menu });
+			_cbMethods.Name = "Methods";
 			_cbMethods.SelectedIndexChanged += _cbMethods_SelectedIndexChanged;
 
 			_chHeader1.Text = _calibTpsRM.GetString("VIEWCAL_TXT_POINT");

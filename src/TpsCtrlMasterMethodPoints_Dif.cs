@@ -25,6 +25,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 			_lbPoints.Visible = false;
 			_cbPoints.Visible = false;
 			InfoPanel.Controls.AddRange(new Control[] { _lbPoints, _cbPoints });
+			_cbPoints.Name = "Points";
 			_cbPoints.SelectedIndexChanged += _cbPoints_SelectedIndexChanged;
 		}
 

@@ -64,6 +64,14 @@ public abstract class Pendant : IDisposable
 
 	protected static Control Find(Control form, string name) { return form.Controls.Find(name, true).Single(); }
 
+	/// <summary>The texts of a form's controls, with those inside them.</summary>
+	protected static string[] Texts(Control form)
+	{
+		return form.Controls.Cast<Control>().SelectMany(c => new[] { c.Text }.Concat(Texts(c))).ToArray();
+	}
+
+	protected static void Choose(Control form, string combo, int index) { ((ComboBox)Find(form, combo)).SelectedIndex = index; }
+
 	protected static void Press(Control form, string name) { ((Button)Find(form, name)).PerformClick(); }
 
 	protected static void Select(Control form, int row)

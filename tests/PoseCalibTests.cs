@@ -44,4 +44,67 @@ public class PoseCalibTests : Pendant
 		Assert.True(dialog.Enabled);
 		Assert.All(Column(dialog, 1), status => Assert.Equal("Not modified", status));
 	}
+
+	[Fact]
+	public void FourPointsGrowBothCollections()
+	{
+		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
+		dialog.Init(Data("pDisplace", "pose"));
+		Show(dialog);
+		Choose(dialog, "Points", 1);
+		Assert.Equal(new[] { "Point 1", "Point 2", "Point 3", "Point 4", "Moved point 1", "Moved point 2", "Moved point 3", "Moved point 4" }, Column(dialog, 0));
+	}
+
+	[Fact]
+	public void RefusedCommitOpensTheWriteDialogAndWriteStoresTheValue()
+	{
+		TpsCtrlPoseCalib dialog = Teach3("pFixed");
+		Press(dialog, "OK");
+		Press(Open<TpsCtrlCalculationResult>(), "OK");
+		Assert.Equal("[[0,0,0],[1,0,0,0]]", Value("pFixed"));
+		DRAVEVIO.Robotics.Tps.Controls.TpsCtrlRapidDataWrite write = Open<DRAVEVIO.Robotics.Tps.Controls.TpsCtrlRapidDataWrite>();
+		string shown = Find(write, "Value").Text;
+		AssertNear(100, Pose.Parse(shown).Trans.X);
+		Press(write, "Write");
+		Assert.Equal(shown, Value("pFixed"));
+	}
+
+	[Fact]
+	public void ResetAllLeavesNoPointModifiedAndOkDisabled()
+	{
+		TpsCtrlPoseCalib dialog = Teach3("pDisplace");
+		Assert.True(Find(dialog, "OK").Enabled);
+		Press(dialog, "ResetAll");
+		Assert.All(Column(dialog, 1), status => Assert.Equal("Not modified", status));
+		Assert.False(Find(dialog, "OK").Enabled);
+	}
+
+	[Fact]
+	public void ModifyPositionWithNoRowSelectedChangesNothing()
+	{
+		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
+		dialog.Init(Data("pDisplace", "pose"));
+		Show(dialog);
+		Press(dialog, "ModPos");
+		Assert.False(Find(dialog, "ModPos").Enabled);
+		Assert.All(Column(dialog, 1), status => Assert.Equal("Not modified", status));
+	}
+
+	[Fact]
+	public void PointsOnOneLineAreReportedAndTheDialogStaysUsable()
+	{
+		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
+		dialog.Init(Data("pDisplace", "pose"));
+		Show(dialog);
+		for (int i = 0; i < 6; i++)
+		{
+			MoveTcp(new Pos(800 + 50 * i, 0, 300), Turn(1, 0, 0, 180));
+			Teach(dialog, i);
+		}
+		Press(dialog, "OK");
+		Assert.NotNull(Open<DRAVEVIO.Robotics.Tps.Windows.Forms.GTPUMessageBox>());
+		Assert.Null(Open<TpsCtrlCalculationResult>());
+		Assert.True(dialog.Enabled);
+		Assert.True(Find(dialog, "OK").Enabled);
+	}
 }
