@@ -92,10 +92,10 @@ public abstract class Pendant : IDisposable
 		return List(form).Items.Cast<ListViewItem>().Select(i => i.SubItems[column].Text).ToArray();
 	}
 
-	/// <summary>The number in the result row of that title.</summary>
-	protected static double Result(Control result, string title)
+	/// <summary>The number in the nth result row of that title.</summary>
+	protected static double Result(Control result, string title, int nth = 0)
 	{
-		ListViewItem row = List(result).Items.Cast<ListViewItem>().First(i => i.Text == title);
+		ListViewItem row = List(result).Items.Cast<ListViewItem>().Where(i => i.Text == title).ElementAt(nth);
 		return double.Parse(row.SubItems[1].Text.Split(' ')[0]);
 	}
 

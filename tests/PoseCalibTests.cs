@@ -107,4 +107,17 @@ public class PoseCalibTests : Pendant
 		Assert.True(dialog.Enabled);
 		Assert.True(Find(dialog, "OK").Enabled);
 	}
+
+	[Fact]
+	public void SavedPointsLoadIntoAFreshDialog()
+	{
+		string file = System.IO.Path.GetTempFileName();
+		Teach3("pDisplace").SavePositions(file);
+		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
+		dialog.Init(Data("pDisplace", "pose"));
+		Show(dialog);
+		dialog.LoadPositions(file);
+		Press(dialog, "OK");
+		AssertNear(100, Result(Open<TpsCtrlCalculationResult>(), "X:"));
+	}
 }
