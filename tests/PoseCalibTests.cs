@@ -9,11 +9,16 @@ public class PoseCalibTests : Pendant
 	static readonly Pose Displacement = new Pose(new Pos(100, 50, -20), Turn(0, 0, 1, 90));
 	static readonly Pos[] Points = { new Pos(900, 0, 300), new Pos(1000, 200, 300), new Pos(800, 100, 450) };
 
-	TpsCtrlPoseCalib Teach3(string data)
+	static TpsCtrlPoseCalib OpenDialog(string data)
 	{
 		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
 		dialog.Init(Data(data, "pose"));
-		Show(dialog);
+		return Show(dialog);
+	}
+
+	static TpsCtrlPoseCalib Teach3(string data)
+	{
+		TpsCtrlPoseCalib dialog = OpenDialog(data);
 		for (int i = 0; i < 3; i++)
 		{
 			MoveTcp(Points[i], Turn(1, 0, 0, 180));
@@ -48,9 +53,7 @@ public class PoseCalibTests : Pendant
 	[Fact]
 	public void FourPointsGrowBothCollections()
 	{
-		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
-		dialog.Init(Data("pDisplace", "pose"));
-		Show(dialog);
+		TpsCtrlPoseCalib dialog = OpenDialog("pDisplace");
 		Choose(dialog, "Points", 1);
 		Assert.Equal(new[] { "Point 1", "Point 2", "Point 3", "Point 4", "Moved point 1", "Moved point 2", "Moved point 3", "Moved point 4" }, Column(dialog, 0));
 	}
@@ -82,9 +85,7 @@ public class PoseCalibTests : Pendant
 	[Fact]
 	public void ModifyPositionWithNoRowSelectedChangesNothing()
 	{
-		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
-		dialog.Init(Data("pDisplace", "pose"));
-		Show(dialog);
+		TpsCtrlPoseCalib dialog = OpenDialog("pDisplace");
 		Press(dialog, "ModPos");
 		Assert.False(Find(dialog, "ModPos").Enabled);
 		Assert.All(Column(dialog, 1), status => Assert.Equal("Not modified", status));
@@ -93,9 +94,7 @@ public class PoseCalibTests : Pendant
 	[Fact]
 	public void PointsOnOneLineAreReportedAndTheDialogStaysUsable()
 	{
-		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
-		dialog.Init(Data("pDisplace", "pose"));
-		Show(dialog);
+		TpsCtrlPoseCalib dialog = OpenDialog("pDisplace");
 		for (int i = 0; i < 6; i++)
 		{
 			MoveTcp(new Pos(800 + 50 * i, 0, 300), Turn(1, 0, 0, 180));
@@ -113,9 +112,7 @@ public class PoseCalibTests : Pendant
 	{
 		string file = System.IO.Path.GetTempFileName();
 		Teach3("pDisplace").SavePositions(file);
-		TpsCtrlPoseCalib dialog = new TpsCtrlPoseCalib();
-		dialog.Init(Data("pDisplace", "pose"));
-		Show(dialog);
+		TpsCtrlPoseCalib dialog = OpenDialog("pDisplace");
 		dialog.LoadPositions(file);
 		Press(dialog, "OK");
 		AssertNear(100, Result(Open<TpsCtrlCalculationResult>(), "X:"));
