@@ -78,30 +78,24 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 			_lvItems.Dock = DockStyle.Fill;
 			_lvItems.SelectedIndexChanged += (s, e) => EnableMenus();
 			FlowLayoutPanel menu = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 0x28 };
-			_btModPos = AddMenuItem(menu, "ModPos", OnModPos_Click);
-			_btCalculate = AddMenuItem(menu, "OK", ActionItem_Click);
-			AddMenuItem(menu, "ResetAll", OnResetAll_Click);
-			AddMenuItem(menu, "Save", OnSave_Click);
-			AddMenuItem(menu, "Load", OnLoad_Click);
+			_btModPos = AddMenuItem(menu, "ModPos", "VIEWCAL_TXT_MODPOS", OnModPos_Click);
+			_btCalculate = AddMenuItem(menu, "OK", "COMMON_TXT_OK", ActionItem_Click);
+			AddMenuItem(menu, "ResetAll", "VIEWCAL_TXT_RESETALL", OnResetAll_Click);
+			AddMenuItem(menu, "Save", "VIEWCAL_TXT_SAVE", OnSave_Click);
+			AddMenuItem(menu, "Load", "VIEWCAL_TXT_LOAD", OnLoad_Click);
 			Controls.AddRange(new Control[] { _lvItems, InfoPanel, menu });
 			_cbMethods.Name = "Methods";
 			_cbMethods.SelectedIndexChanged += _cbMethods_SelectedIndexChanged;
-
 			_chHeader1.Text = _calibTpsRM.GetString("VIEWCAL_TXT_POINT");
 			_chHeader2.Text = _calibTpsRM.GetString("VIEWCAL_TXT_STATUS");
 			_lbMethod.Text = _calibTpsRM.GetString("VIEWCAL_TXT_METHOD");
 			LabelAction.Text = _calibTpsRM.GetString("VIEWCAL_TXT_ACTION");
-			_btModPos.Text = _calibTpsRM.GetString("VIEWCAL_TXT_MODPOS");
-			_btCalculate.Text = _calibTpsRM.GetString("COMMON_TXT_OK");
-			menu.Controls["ResetAll"].Text = _calibTpsRM.GetString("VIEWCAL_TXT_RESETALL");
-			menu.Controls["Save"].Text = _calibTpsRM.GetString("VIEWCAL_TXT_SAVE");
-			menu.Controls["Load"].Text = _calibTpsRM.GetString("VIEWCAL_TXT_LOAD");
 			EnableMenus();
 		}
 
-		private static Button AddMenuItem(Control menu, string name, EventHandler click)
+		private Button AddMenuItem(Control menu, string name, string textKey, EventHandler click)
 		{
-			Button button = new Button { Name = name, AutoSize = true };
+			Button button = new Button { Name = name, Text = _calibTpsRM.GetString(textKey), AutoSize = true };
 			button.Click += click;
 			menu.Controls.Add(button);
 			return button;
@@ -274,7 +268,6 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 		{
 			ResetRobTargets();
 			InitListView();
-			EnableMenus();
 		}
 
 		private void OnResetAll_Click(object sender, EventArgs e)
@@ -345,7 +338,6 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 					}
 				}
 				InitListView();
-				EnableMenus();
 			}
 			catch (Exception exc)
 			{

@@ -30,20 +30,22 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 		public static MethodParameterCollection Tool(Method method, ToolDataCalib data)
 		{
 			Pose[] flange = Flange(method.Parameters.GetParamItem("Points"));
+			// Normal equations of R_i t + p_i = w: (R_i - mean R) t = -(p_i - mean p), by columns.
+			Pos[] axes = { new Pos(1, 0, 0), new Pos(0, 1, 0), new Pos(0, 0, 1) };
 			Pos mean = Mean(flange.Select(f => f.Trans).ToArray());
+			Pos[] meanColumns = axes.Select(e => Mean(flange.Select(f => pm.Rotate(f.Rot, e)).ToArray())).ToArray();
 			double[,] m = new double[3, 3];
 			double[] v = new double[3];
 			foreach (Pose f in flange)
 			{
-				Pos dp = pm.Sub(f.Trans, mean);
+				Pos[] d = axes.Select((e, c) => pm.Sub(pm.Rotate(f.Rot, e), meanColumns[c])).ToArray();
 				for (int c = 0; c < 3; c++)
 				{
-					Pos dc = Column(flange, f, c);
 					for (int r = 0; r < 3; r++)
 					{
-						m[r, c] += pm.Dot(Column(flange, f, r), dc);
+						m[r, c] += pm.Dot(d[r], d[c]);
 					}
-					v[c] -= pm.Dot(dc, dp);
+					v[c] -= pm.Dot(d[c], pm.Sub(f.Trans, mean));
 				}
 			}
 			double[] t = Solve(m, v);
@@ -194,13 +196,6 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 				}
 			}
 			return Enumerable.Range(0, n).Select(i => v[i] / m[i, i]).ToArray();
-		}
-
-		/// <summary>Column c of the rotation of f less the mean rotation of all poses.</summary>
-		static Pos Column(Pose[] all, Pose f, int c)
-		{
-			Pos e = new Pos(c == 0 ? 1 : 0, c == 1 ? 1 : 0, c == 2 ? 1 : 0);
-			return pm.Sub(pm.Rotate(f.Rot, e), Mean(all.Select(g => pm.Rotate(g.Rot, e)).ToArray()));
 		}
 
 		static List<MethodParameter> Errors(IEnumerable<double> distances)
