@@ -41,8 +41,11 @@ namespace DRAVEVIO.Robotics.Controllers.Arithmetics
 			return Scale(new Pos(r.Q2, r.Q3, r.Q4), 1 / (q.Q1 * q.Q1 + q.Q2 * q.Q2 + q.Q3 * q.Q3 + q.Q4 * q.Q4));
 		}
 
+		/// <summary>The point p given in frame a, expressed where a is given.</summary>
+		public static Pos Transform(Pose a, Pos p) { return Add(a.Trans, Rotate(a.Rot, p)); }
+
 		/// <summary>The pose b given in frame a, expressed where a is given.</summary>
-		public static Pose Compose(Pose a, Pose b) { return new Pose(Add(a.Trans, Rotate(a.Rot, b.Trans)), Mul(a.Rot, b.Rot)); }
+		public static Pose Compose(Pose a, Pose b) { return new Pose(Transform(a, b.Trans), Mul(a.Rot, b.Rot)); }
 
 		public static Pose Inverse(Pose a)
 		{

@@ -19,7 +19,7 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 			Pos[] a = Tcps(method.Parameters.GetParamItem("Points"));
 			Pos[] b = Tcps(method.Parameters.GetParamItem("MovedPoints"));
 			Pose pose = FitPose(a, b);
-			List<MethodParameter> result = Errors(a.Select((p, i) => pm.Norm(pm.Sub(pm.Compose(pose, new Pose(p, new Orient())).Trans, b[i]))));
+			List<MethodParameter> result = Errors(a.Select((p, i) => pm.Norm(pm.Sub(pm.Transform(pose, p), b[i]))));
 			result.Add(new MethodParameter("pose", pose));
 			result.Add(new MethodParameter("newValue", RapidData.ToXml(pose.ToString())));
 			return new MethodParameterCollection(result);
@@ -50,7 +50,7 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 			}
 			double[] t = Solve(m, v);
 			Pos tcp = new Pos(t[0], t[1], t[2]);
-			Pos[] tips = flange.Select(f => pm.Compose(f, new Pose(tcp, new Orient())).Trans).ToArray();
+			Pos[] tips = flange.Select(f => pm.Transform(f, tcp)).ToArray();
 			Pos world = Mean(tips);
 			List<MethodParameter> result = Errors(tips.Select(p => pm.Norm(pm.Sub(p, world))));
 			List<string> tool = RapidDeclaration.Split(data.Value);
@@ -60,7 +60,7 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 			{
 				Pose last = flange[flange.Length - 1];
 				Func<MethodParameter, Pos> towards = e => pm.Rotate(pm.Conj(last.Rot),
-					pm.Sub(pm.Compose(Flange(e)[0], new Pose(tcp, new Orient())).Trans, tips[tips.Length - 1]));
+					pm.Sub(pm.Transform(Flange(e)[0], tcp), tips[tips.Length - 1]));
 				Pos z = pm.Unit(towards(elongatorZ));
 				MethodParameter elongatorX = method.Parameters.GetParamItem("ElongatorX");
 				Pos x = elongatorX == null ? new Pos(1, 0, 0) : towards(elongatorX);
@@ -217,7 +217,7 @@ namespace DRAVEVIO.Robotics.Dcl.DataCalibration
 		static Pos[] Tcps(MethodParameter param)
 		{
 			Pose tframe = StandInController.ToolFrame(StandInController.Units()[0][1]);
-			return Flange(param).Select(f => pm.Compose(f, tframe).Trans).ToArray();
+			return Flange(param).Select(f => pm.Transform(f, tframe.Trans)).ToArray();
 		}
 
 		static Pos Mean(Pos[] p) { return pm.Scale(p.Aggregate(new Pos(), pm.Add), 1.0 / p.Length); }
