@@ -369,13 +369,12 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                     }
                     foreach (DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item in this._lvItems.Items)
                     {
-                        MethodParameter tag = item.Tag as MethodParameter;
-                        MethodParameter parameter = tag;
+                        MethodParameter parameter = item.Tag as MethodParameter;
                         // Parameters with the same name can exist in both the user and object
                         // methods, so a match also requires that the parameter belongs to the
                         // selected method's PointsX or PointsY collection. Only the first such
                         // match receives the value.
-                        if ((tag != null) && (parameter.Name == name))
+                        if ((parameter != null) && (parameter.Name == name))
                         {
                             if (((ownCollection != null) && ownCollection.Contains(parameter)) || ((otherColl != null) && otherColl.Contains(parameter)))
                             {
@@ -460,7 +459,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 // The first calibration method is the top-level one; it carries the "UFrameMethod"
                 // and "OFrameMethod" parameters filled in by ActionItem_Click and read in
                 // FormatResultString.
-                base._method = ((WorkObjectDataCalib) base._dataCalib).CalibrationMethods[0];
+                base._method = dataCalib.CalibrationMethods[0];
                 this.LabelItem.Text = dataCalib.Name;
                 // The active tool name shown comes from the currently active mechanical unit,
                 // which may differ from the unit that carries the user frame.
@@ -545,12 +544,10 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         {
                             return;
                         }
-                        Pose pose2 = new Pose {
+                        dataCalib.UserFrame = new Pose {
                             Rot = target.Rot,
                             Trans = target.Trans
                         };
-                        dataCalib.UserFrame = pose2;
-                        string name = ((MethodParameter) selectedItem.Tag).Name;
                     }
                     base.OnModPos_Click(sender, e);
                 }
@@ -655,7 +652,6 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 DRAVEVIO.Robotics.Tps.Windows.Forms.ComboBox box = (DRAVEVIO.Robotics.Tps.Windows.Forms.ComboBox) sender;
                 if (box.SelectedIndex != -1)
                 {
-                    Method method = ((TpsCtrlMasterMethodPoints.ComboBoxItem) box.Items[box.SelectedIndex]).Method;
                     this.InitListView();
                 }
             }
