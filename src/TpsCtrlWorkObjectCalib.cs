@@ -65,11 +65,11 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
         {
             try
             {
-                string str = "PointX";
+                string prefix = "PointX";
                 StringBuilder builder = new StringBuilder();
                 // For a parameter named "PointX1" the text is the localized user or object X-point
                 // label followed by " 1". Names matching neither prefix fall back to the raw name.
-                if (param.Name.StartsWith(str))
+                if (param.Name.StartsWith(prefix))
                 {
                     if (this._userPoint)
                     {
@@ -80,11 +80,11 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         builder.Append(this._calibTpsRM.GetString("VIEWCAL_TXT_POINT_OBJ_X"));
                     }
                     builder.Append(" ");
-                    builder.Append(param.Name.Substring(str.Length));
+                    builder.Append(param.Name.Substring(prefix.Length));
                     return builder.ToString();
                 }
-                str = "PointY";
-                if (param.Name.StartsWith(str))
+                prefix = "PointY";
+                if (param.Name.StartsWith(prefix))
                 {
                     if (this._userPoint)
                     {
@@ -95,7 +95,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         builder.Append(this._calibTpsRM.GetString("VIEWCAL_TXT_POINT_OBJ_Y"));
                     }
                     builder.Append(" ");
-                    builder.Append(param.Name.Substring(str.Length));
+                    builder.Append(param.Name.Substring(prefix.Length));
                     return builder.ToString();
                 }
             }
@@ -112,72 +112,72 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
             {
                 // The user and object frames are listed only when the result contains them. The
                 // method names always come from the top-level method's parameters.
-                MethodParameterCollection onresult = (MethodParameterCollection) result;
+                MethodParameterCollection resultParams = (MethodParameterCollection) result;
                 MethodParameter paramItem = null;
                 DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item;
-                string str = this._calibTpsRM.GetString("COMMON_TXT_MM");
+                string unit = this._calibTpsRM.GetString("COMMON_TXT_MM");
                 paramItem = base._method.Parameters.GetParamItem("UFrameMethod");
-                Method method = (Method) paramItem.Value;
+                Method userMethod = (Method) paramItem.Value;
                 item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(this._calibTpsRM.GetString("VIEWCAL_TXT_WOBJ_USERMETHOD:"));
-                item.SubItems.Add(method.Name);
+                item.SubItems.Add(userMethod.Name);
                 resultItems.Add(item);
-                paramItem = onresult.GetParamItem("User");
+                paramItem = resultParams.GetParamItem("User");
                 if (paramItem != null)
                 {
-                    Pose pose = (Pose) paramItem.Value;
+                    Pose userFrame = (Pose) paramItem.Value;
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("X:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose.Trans.X.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", userFrame.Trans.X.ToString(), unit));
                     resultItems.Add(item);
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("Y:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose.Trans.Y.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", userFrame.Trans.Y.ToString(), unit));
                     resultItems.Add(item);
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("Z:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose.Trans.Z.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", userFrame.Trans.Z.ToString(), unit));
                     resultItems.Add(item);
-                    string str2 = this._calibTpsRM.GetString("VIEWCAL_TXT_RESULT_QUATERNION");
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 1", str2));
-                    item.SubItems.Add(pose.Rot.Q1.ToString());
+                    string strQ = this._calibTpsRM.GetString("VIEWCAL_TXT_RESULT_QUATERNION");
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 1", strQ));
+                    item.SubItems.Add(userFrame.Rot.Q1.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 2", str2));
-                    item.SubItems.Add(pose.Rot.Q2.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 2", strQ));
+                    item.SubItems.Add(userFrame.Rot.Q2.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 3", str2));
-                    item.SubItems.Add(pose.Rot.Q3.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 3", strQ));
+                    item.SubItems.Add(userFrame.Rot.Q3.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 4", str2));
-                    item.SubItems.Add(pose.Rot.Q4.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 4", strQ));
+                    item.SubItems.Add(userFrame.Rot.Q4.ToString());
                     resultItems.Add(item);
                 }
                 paramItem = base._method.Parameters.GetParamItem("OFrameMethod");
-                Method method2 = (Method) paramItem.Value;
+                Method objectMethod = (Method) paramItem.Value;
                 item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(this._calibTpsRM.GetString("VIEWCAL_TXT_WOBJ_OBJMETHOD:"));
-                item.SubItems.Add(method2.Name);
+                item.SubItems.Add(objectMethod.Name);
                 resultItems.Add(item);
-                paramItem = onresult.GetParamItem("Object");
+                paramItem = resultParams.GetParamItem("Object");
                 if (paramItem != null)
                 {
-                    Pose pose2 = (Pose) paramItem.Value;
+                    Pose objectFrame = (Pose) paramItem.Value;
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("X:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose2.Trans.X.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", objectFrame.Trans.X.ToString(), unit));
                     resultItems.Add(item);
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("Y:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose2.Trans.Y.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", objectFrame.Trans.Y.ToString(), unit));
                     resultItems.Add(item);
                     item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem("Z:");
-                    item.SubItems.Add(string.Format("{0} {1}", pose2.Trans.Z.ToString(), str));
+                    item.SubItems.Add(string.Format("{0} {1}", objectFrame.Trans.Z.ToString(), unit));
                     resultItems.Add(item);
-                    string str3 = this._calibTpsRM.GetString("VIEWCAL_TXT_RESULT_QUATERNION");
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 1", str3));
-                    item.SubItems.Add(pose2.Rot.Q1.ToString());
+                    string strQ = this._calibTpsRM.GetString("VIEWCAL_TXT_RESULT_QUATERNION");
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 1", strQ));
+                    item.SubItems.Add(objectFrame.Rot.Q1.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 2", str3));
-                    item.SubItems.Add(pose2.Rot.Q2.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 2", strQ));
+                    item.SubItems.Add(objectFrame.Rot.Q2.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 3", str3));
-                    item.SubItems.Add(pose2.Rot.Q3.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 3", strQ));
+                    item.SubItems.Add(objectFrame.Rot.Q3.ToString());
                     resultItems.Add(item);
-                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 4", str3));
-                    item.SubItems.Add(pose2.Rot.Q4.ToString());
+                    item = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem(string.Format("{0} 4", strQ));
+                    item.SubItems.Add(objectFrame.Rot.Q4.ToString());
                     resultItems.Add(item);
                 }
             }
@@ -197,16 +197,16 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 this._lvItems.Items.Clear();
                 if (this._cbMethods.SelectedIndex != -1)
                 {
-                    Method method = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbMethods.Items[this._cbMethods.SelectedIndex]).Method;
-                    if (method.Name != "NoChange")
+                    Method userMethod = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbMethods.Items[this._cbMethods.SelectedIndex]).Method;
+                    if (userMethod.Name != "NoChange")
                     {
                         this._userPoint = true;
-                        MethodParameter paramItem = method.Parameters.GetParamItem("PointsX");
+                        MethodParameter paramItem = userMethod.Parameters.GetParamItem("PointsX");
                         if (paramItem != null)
                         {
                             base.AddRobTargetsToListView((MethodParameterCollection) paramItem.Value);
                         }
-                        paramItem = method.Parameters.GetParamItem("PointsY");
+                        paramItem = userMethod.Parameters.GetParamItem("PointsY");
                         if (paramItem != null)
                         {
                             base.AddRobTargetsToListView((MethodParameterCollection) paramItem.Value);
@@ -215,19 +215,19 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 }
                 if (this._cbOMethods.SelectedIndex != -1)
                 {
-                    Method method2 = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbOMethods.Items[this._cbOMethods.SelectedIndex]).Method;
-                    if (method2.Name != "NoChange")
+                    Method objectMethod = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbOMethods.Items[this._cbOMethods.SelectedIndex]).Method;
+                    if (objectMethod.Name != "NoChange")
                     {
                         this._userPoint = false;
-                        MethodParameter parameter2 = method2.Parameters.GetParamItem("PointsX");
-                        if (parameter2 != null)
+                        MethodParameter paramItem = objectMethod.Parameters.GetParamItem("PointsX");
+                        if (paramItem != null)
                         {
-                            base.AddRobTargetsToListView((MethodParameterCollection) parameter2.Value);
+                            base.AddRobTargetsToListView((MethodParameterCollection) paramItem.Value);
                         }
-                        parameter2 = method2.Parameters.GetParamItem("PointsY");
-                        if (parameter2 != null)
+                        paramItem = objectMethod.Parameters.GetParamItem("PointsY");
+                        if (paramItem != null)
                         {
-                            base.AddRobTargetsToListView((MethodParameterCollection) parameter2.Value);
+                            base.AddRobTargetsToListView((MethodParameterCollection) paramItem.Value);
                         }
                     }
                 }
@@ -260,16 +260,16 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         }
                     }
                 }
-                foreach (TpsCtrlMasterMethodPoints.ComboBoxItem item2 in this._cbOMethods.Items)
+                foreach (TpsCtrlMasterMethodPoints.ComboBoxItem item in this._cbOMethods.Items)
                 {
-                    if (item2.Method.Name != "NoChange")
+                    if (item.Method.Name != "NoChange")
                     {
-                        MethodParameter parameter2 = item2.Method.Parameters.GetParamItem("PointsX");
+                        MethodParameter paramItem = item.Method.Parameters.GetParamItem("PointsX");
                         // Unlike the user-frame loop above, PointsX and PointsY are used here
                         // without a null check.
-                        base.ResetRobTargetsFromCollection((MethodParameterCollection) parameter2.Value);
-                        parameter2 = item2.Method.Parameters.GetParamItem("PointsY");
-                        base.ResetRobTargetsFromCollection((MethodParameterCollection) parameter2.Value);
+                        base.ResetRobTargetsFromCollection((MethodParameterCollection) paramItem.Value);
+                        paramItem = item.Method.Parameters.GetParamItem("PointsY");
+                        base.ResetRobTargetsFromCollection((MethodParameterCollection) paramItem.Value);
                     }
                 }
                 ((WorkObjectDataCalib) base._dataCalib).UserFrame = new Pose();
@@ -286,8 +286,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
             try
             {
                 list = new ArrayList();
-                MethodParameterCollection ownCollection = null;
-                MethodParameterCollection otherColl = null;
+                MethodParameterCollection pointsX = null;
+                MethodParameterCollection pointsY = null;
                 if (this._cbMethods.SelectedIndex != -1)
                 {
                     Method method = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbMethods.Items[this._cbMethods.SelectedIndex]).Method;
@@ -295,8 +295,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                     {
                         // Both PointsX and PointsY are read without a null check, so any method
                         // other than "NoChange" in this combo box is expected to define both.
-                        ownCollection = (MethodParameterCollection) method.Parameters.GetParamItem("PointsX").Value;
-                        otherColl = (MethodParameterCollection) method.Parameters.GetParamItem("PointsY").Value;
+                        pointsX = (MethodParameterCollection) method.Parameters.GetParamItem("PointsX").Value;
+                        pointsY = (MethodParameterCollection) method.Parameters.GetParamItem("PointsY").Value;
                     }
                 }
                 foreach (DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item in this._lvItems.Items)
@@ -308,7 +308,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         // A point is tagged "U_" when it belongs to the selected user-frame
                         // method, otherwise "O_". MatchLoadedValue relies on this prefix to route
                         // the point back on reload, for example "PointX1" is saved as "U_PointX1".
-                        if (((ownCollection != null) && ownCollection.Contains(tag)) || ((otherColl != null) && otherColl.Contains(tag)))
+                        if (((pointsX != null) && pointsX.Contains(tag)) || ((pointsY != null) && pointsY.Contains(tag)))
                         {
                             name = string.Format("U_{0}", tag.Name);
                         }
@@ -351,8 +351,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 {
                     char ch = name[0];
                     name = name.Substring(2);
-                    MethodParameterCollection ownCollection = null;
-                    MethodParameterCollection otherColl = null;
+                    MethodParameterCollection pointsX = null;
+                    MethodParameterCollection pointsY = null;
                     // The first character of a saved name picks the combo box: 'U' selects the
                     // user-frame method, anything else the object-frame method. Substring(2)
                     // strips the "U_" or "O_" prefix written by GenerateDataToSave, so a name
@@ -363,8 +363,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         Method method = ((TpsCtrlMasterMethodPoints.ComboBoxItem) box.SelectedItem).Method;
                         if (method.Name != "NoChange")
                         {
-                            ownCollection = (MethodParameterCollection) method.Parameters.GetParamItem("PointsX").Value;
-                            otherColl = (MethodParameterCollection) method.Parameters.GetParamItem("PointsY").Value;
+                            pointsX = (MethodParameterCollection) method.Parameters.GetParamItem("PointsX").Value;
+                            pointsY = (MethodParameterCollection) method.Parameters.GetParamItem("PointsY").Value;
                         }
                     }
                     foreach (DRAVEVIO.Robotics.Tps.Windows.Forms.ListViewItem item in this._lvItems.Items)
@@ -376,7 +376,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                         // match receives the value.
                         if ((parameter != null) && (parameter.Name == name))
                         {
-                            if (((ownCollection != null) && ownCollection.Contains(parameter)) || ((otherColl != null) && otherColl.Contains(parameter)))
+                            if (((pointsX != null) && pointsX.Contains(parameter)) || ((pointsY != null) && pointsY.Contains(parameter)))
                             {
                                 parameter.Value = value;
                                 break;
@@ -472,13 +472,13 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                 this._cbOMethods.SelectedIndex = 0;
                 this.InitListView();
             }
-            catch (DRAVEVIO.Robotics.GeneralException exception2)
+            catch (DRAVEVIO.Robotics.GeneralException exception)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.ReThrowException(this, "Init", exception2);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.ReThrowException(this, "Init", exception);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException(this, "Init", exception3);
+                DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException(this, "Init", exception);
             }
         }
 
@@ -615,14 +615,14 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
             try
             {
                 MethodParameter paramItem = base._method.Parameters.GetParamItem("UFrameMethod");
-                Method method = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbMethods.SelectedItem).Method;
-                paramItem.Value = method;
+                Method userMethod = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbMethods.SelectedItem).Method;
+                paramItem.Value = userMethod;
                 paramItem = base._method.Parameters.GetParamItem("OFrameMethod");
-                Method method2 = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbOMethods.SelectedItem).Method;
-                paramItem.Value = method2;
+                Method objectMethod = ((TpsCtrlMasterMethodPoints.ComboBoxItem) this._cbOMethods.SelectedItem).Method;
+                paramItem.Value = objectMethod;
                 // When both methods are "NoChange" there is nothing to calculate, and the click
                 // does nothing.
-                if ((method2.Name != "NoChange") || (method.Name != "NoChange"))
+                if ((objectMethod.Name != "NoChange") || (userMethod.Name != "NoChange"))
                 {
                     WorkObjectDataCalib dataCalib = (WorkObjectDataCalib) base._dataCalib;
                     // A moveable frame whose quaternion is all zero has never been taken from the
