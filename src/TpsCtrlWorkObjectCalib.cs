@@ -44,14 +44,14 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
         {
             // Exact floating-point equality on all seven components; poses that differ only by
             // rounding compare as unequal.
-            return (((((pose1.Trans.X == pose2.Trans.X) && (pose1.Trans.Y == pose2.Trans.Y)) && ((pose1.Trans.Z == pose2.Trans.Z) && (pose1.Rot.Q1 == pose2.Rot.Q1))) && (((pose1.Rot.Q2 == pose2.Rot.Q2) && (pose1.Rot.Q3 == pose2.Rot.Q3)) && (pose1.Rot.Q4 == pose2.Rot.Q4))));
+            return (pose1.Trans.X == pose2.Trans.X) && (pose1.Trans.Y == pose2.Trans.Y) && (pose1.Trans.Z == pose2.Trans.Z) && (pose1.Rot.Q1 == pose2.Rot.Q1) && (pose1.Rot.Q2 == pose2.Rot.Q2) && (pose1.Rot.Q3 == pose2.Rot.Q3) && (pose1.Rot.Q4 == pose2.Rot.Q4);
         }
 
         private bool IsValidFrame(Pose pose1)
         {
             // A quaternion with all four components zero marks a frame that has not been set, for
             // example the default new Pose(). No rotation has this value.
-            return ((((pose1.Rot.Q1 != 0.0) || (pose1.Rot.Q2 != 0.0)) || (pose1.Rot.Q3 != 0.0)) || (pose1.Rot.Q4 != 0.0));
+            return (pose1.Rot.Q1 != 0.0) || (pose1.Rot.Q2 != 0.0) || (pose1.Rot.Q3 != 0.0) || (pose1.Rot.Q4 != 0.0);
         }
 
         protected void InitializeText()
@@ -418,7 +418,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                     }
                     if (unitInfo.Url == null)
                     {
-                        DRAVEVIO.Robotics.Tps.Windows.Forms.GTPUMessageBox.Show(this, null, string.Format(this._calibTpsRM.GetString("VIEWCAL_TXT_MECH_UNKNOWN"), dataCalib.Name, dataCalib.UfMec), new object[0]);
+                        DRAVEVIO.Robotics.Tps.Windows.Forms.GTPUMessageBox.Show(this, null, string.Format(this._calibTpsRM.GetString("VIEWCAL_TXT_MECH_UNKNOWN"), dataCalib.Name, dataCalib.UfMec));
                         this._cbOMethods.Enabled = false;
                     }
                     dataCalib.UfMecInfo = unitInfo;
@@ -629,7 +629,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
                     // unit, so the calculation is refused until a position has been modified.
                     if (dataCalib.Moveable && !this.IsValidFrame(dataCalib.UserFrame))
                     {
-                        GTPUMessageBox.Show(this, null, this._calibTpsRM.GetString("VIEWCAL_TXT_WOBJ_USERDECLARE"), this._calibTpsRM.GetString("VIEWCAL_TXT_GTPUERROR"), MessageBoxIcon.Hand, MessageBoxButtons.OK, new object[0]);
+                        GTPUMessageBox.Show(this, null, this._calibTpsRM.GetString("VIEWCAL_TXT_WOBJ_USERDECLARE"), this._calibTpsRM.GetString("VIEWCAL_TXT_GTPUERROR"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
                     }
                     else
                     {
