@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 			ResultList.Dock = DockStyle.Fill;
 			ResultList.Columns.Add(texts.GetString("VIEWCAL_TXT_RESULT"), 300);
 			ResultList.Columns.Add(texts.GetString("VIEWCAL_TXT_VALUE"), 300);
-			FlowLayoutPanel menu = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 0x28 };
+			FlowLayoutPanel menu = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40 };
 			menu.Controls.Add(CloseButton("OK", texts.GetString("COMMON_TXT_OK"), DialogResult.OK));
 			menu.Controls.Add(CloseButton("Cancel", texts.GetString("COMMON_TXT_CANCEL"), DialogResult.Cancel));
 			Controls.AddRange(new Control[] { ResultList, menu });

@@ -63,21 +63,21 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 		protected TpsCtrlMasterMethodPoints()
 		{
 			ClientSize = new Size(640, 480);
-			LabelDescription.Bounds = new Rectangle(0x10, 0x4, 0x260, 0x1a);
-			LabelItemType.Bounds = new Rectangle(0x10, 0x20, 0x70, 0x18);
-			LabelItem.Bounds = new Rectangle(0x80, 0x20, 0xe0, 0x18);
-			LabelAction.Bounds = new Rectangle(0x10, 0x3c, 0x260, 0x30);
-			_lbMethod.Bounds = new Rectangle(0x10, 0x70, 0x70, 0x18);
-			_cbMethods.Bounds = new Rectangle(0x80, 0x70, 0xb0, 0x1c);
+			LabelDescription.Bounds = new Rectangle(16, 4, 608, 26);
+			LabelItemType.Bounds = new Rectangle(16, 32, 112, 24);
+			LabelItem.Bounds = new Rectangle(128, 32, 224, 24);
+			LabelAction.Bounds = new Rectangle(16, 60, 608, 48);
+			_lbMethod.Bounds = new Rectangle(16, 112, 112, 24);
+			_cbMethods.Bounds = new Rectangle(128, 112, 176, 28);
 			InfoPanel.Dock = DockStyle.Top;
-			InfoPanel.Height = 0x94;
+			InfoPanel.Height = 148;
 			InfoPanel.Controls.AddRange(new Control[] { LabelDescription, LabelItemType, LabelItem, LabelAction, _lbMethod, _cbMethods });
 			_chHeader1.Width = 300;
 			_chHeader2.Width = 300;
 			_lvItems.Columns.AddRange(new[] { _chHeader1, _chHeader2 });
 			_lvItems.Dock = DockStyle.Fill;
 			_lvItems.SelectedIndexChanged += (s, e) => EnableMenus();
-			FlowLayoutPanel menu = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 0x28 };
+			FlowLayoutPanel menu = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40 };
 			_btModPos = AddMenuItem(menu, "ModPos", "VIEWCAL_TXT_MODPOS", OnModPos_Click);
 			_btCalculate = AddMenuItem(menu, "OK", "COMMON_TXT_OK", ActionItem_Click);
 			AddMenuItem(menu, "ResetAll", "VIEWCAL_TXT_RESETALL", OnResetAll_Click);

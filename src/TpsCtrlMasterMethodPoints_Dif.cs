@@ -18,10 +18,10 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 
 		protected TpsCtrlMasterMethodPoints_Dif()
 		{
-			_lbPoints.Bounds = new Rectangle(0x138, 0x70, 0x8c, 0x18);
+			_lbPoints.Bounds = new Rectangle(312, 112, 140, 24);
 			_lbPoints.TextAlign = ContentAlignment.TopRight;
 			_lbPoints.Text = _calibTpsRM.GetString("VIEWCAL_TXT_NOPOINTS");
-			_cbPoints.Bounds = new Rectangle(0x1c8, 0x70, 0x50, 0x1c);
+			_cbPoints.Bounds = new Rectangle(456, 112, 80, 28);
 			_lbPoints.Visible = false;
 			_cbPoints.Visible = false;
 			InfoPanel.Controls.AddRange(new Control[] { _lbPoints, _cbPoints });
