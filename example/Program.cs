@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Calibration;
 
@@ -13,7 +14,7 @@ static class Program
 	static int Main(string[] args)
 	{
 		string type = args.Length == 2 ? args[0] : "";
-		RapidDataInfo info = new RapidDataInfo("T_ROB1", type == "" ? "" : args[1], type);
+		RapidDataInfo info = new RapidDataInfo(StandInController.TaskName, type == "" ? "" : args[1], type);
 		Form dialog;
 		if (type == "pose")
 		{

@@ -31,9 +31,9 @@ public abstract class Pendant : IDisposable
 		File.Delete(StandInController.FilePath);
 	}
 
-	protected static RapidDataInfo Data(string name, string type) { return new RapidDataInfo("T_ROB1", name, type); }
+	protected static RapidDataInfo Data(string name, string type) { return new RapidDataInfo(StandInController.TaskName, name, type); }
 
-	protected static string Value(string name) { return StandInController.Find("T_ROB1", name).Value; }
+	protected static string Value(string name) { return StandInController.Find(StandInController.TaskName, name).Value; }
 
 	protected static Orient Turn(double x, double y, double z, double degrees)
 	{
